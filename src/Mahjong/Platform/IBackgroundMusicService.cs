@@ -1,0 +1,14 @@
+namespace Mahjong.Platform;
+
+public interface IBackgroundMusicService : IDisposable
+{
+    bool IsMuted { get; }
+
+    void Start();
+
+    void ToggleMute();
+
+    void OnPause();
+
+    void OnResume();
+}

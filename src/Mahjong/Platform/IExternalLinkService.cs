@@ -1,0 +1,6 @@
+namespace Mahjong.Platform;
+
+public interface IExternalLinkService
+{
+    bool OpenUrl(string url);
+}
