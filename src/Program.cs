@@ -9,7 +9,7 @@ internal class Program
     private static void Main(string[] args)
     {
         PlatformBridge.BackgroundMusic = new DesktopBackgroundMusicService(
-            Path.Combine(AppContext.BaseDirectory, "BackgroundMusic.mp3"));
+            Path.Combine(AppContext.BaseDirectory, "BackgroundMusic.ogg"));
         PlatformBridge.ExternalLinks = new DesktopExternalLinkService();
 
         try
