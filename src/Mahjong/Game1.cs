@@ -277,7 +277,7 @@ public sealed class Game1 : Game
                 break;
         }
 
-        DrawCentered(_message, 600, 1f);
+        DrawCentered(_message, 614, 1f);
         _spriteBatch.End();
         base.Draw(gameTime);
     }
