@@ -265,7 +265,6 @@ public sealed class Game1 : Game
                 DrawCentered($"Total wins: {_progress.TotalWins}", 260, 1f);
                 DrawCentered($"Level {session?.Level ?? 1}", 300, 1f);
                 DrawButton(PlayButton, "Play");
-                DrawButton(MusicButton, PlatformBridge.BackgroundMusic?.IsMuted == true ? "Music: off" : "Music: on");
                 break;
             case Screen.Gameplay:
                 DrawBoard();
@@ -273,8 +272,12 @@ public sealed class Game1 : Game
                 DrawButton(HintButton, "Hint");
                 DrawButton(ShuffleButton, "Shuffle");
                 DrawButton(MenuButton, "Menu");
-                DrawButton(MusicButton, PlatformBridge.BackgroundMusic?.IsMuted == true ? "Music: off" : "Music: on");
                 break;
+        }
+
+        if (_screen is Screen.Menu or Screen.Gameplay)
+        {
+            DrawButton(MusicButton, PlatformBridge.BackgroundMusic?.IsMuted == true ? "Music: off" : "Music: on");
         }
 
         DrawCentered(_message, 614, 1f);

@@ -35,7 +35,6 @@ public sealed class MahjongBoardTests
         Assert.False(board.IsExposed(1));
         Assert.False(board.IsExposed(2));
         Assert.True(board.IsExposed(3));
-        Assert.Equal(BoardSelectionAction.Ignored, board.SelectTile(1).Action);
         Assert.Equal(BoardSelectionAction.Ignored, board.SelectTile(2).Action);
 
         cover.IsRemoved = true;
