@@ -3,6 +3,8 @@ using System.IO;
 using Mahjong;
 using Mahjong.Platform;
 using System.Runtime.InteropServices;
+using System.Diagnostics;
+using Microsoft.Xna.Framework.Media;
 
 internal class Program
 {
@@ -33,7 +35,7 @@ namespace Mahjong
     internal sealed class DesktopBackgroundMusicService : IBackgroundMusicService, IDisposable
     {
         private readonly string _musicPath;
-        private Microsoft.Xna.Framework.Media.Song? _song;
+        private Song? _song;
         private bool _resumeOnForeground;
 
         public DesktopBackgroundMusicService(string musicPath)
@@ -46,7 +48,7 @@ namespace Mahjong
         public void Start()
         {
             if (IsMuted ||
-                Microsoft.Xna.Framework.Media.MediaPlayer.State == Microsoft.Xna.Framework.Media.MediaState.Playing ||
+                MediaPlayer.State == MediaState.Playing ||
                 !File.Exists(_musicPath))
             {
                 return;
@@ -54,10 +56,10 @@ namespace Mahjong
 
             try
             {
-                _song ??= Microsoft.Xna.Framework.Media.Song.FromUri("BackgroundMusic", new Uri(_musicPath));
-                Microsoft.Xna.Framework.Media.MediaPlayer.IsRepeating = true;
-                Microsoft.Xna.Framework.Media.MediaPlayer.Volume = 0.38f;
-                Microsoft.Xna.Framework.Media.MediaPlayer.Play(_song);
+                _song ??= Song.FromUri("BackgroundMusic", new Uri(_musicPath));
+                MediaPlayer.IsRepeating = true;
+                MediaPlayer.Volume = 0.38f;
+                MediaPlayer.Play(_song);
             }
             catch
             {
@@ -70,9 +72,9 @@ namespace Mahjong
             if (IsMuted)
             {
                 _resumeOnForeground = false;
-                if (Microsoft.Xna.Framework.Media.MediaPlayer.State == Microsoft.Xna.Framework.Media.MediaState.Playing)
+                if (MediaPlayer.State == MediaState.Playing)
                 {
-                    Microsoft.Xna.Framework.Media.MediaPlayer.Pause();
+                    MediaPlayer.Pause();
                 }
             }
             else
@@ -83,10 +85,10 @@ namespace Mahjong
 
         public void OnPause()
         {
-            _resumeOnForeground = Microsoft.Xna.Framework.Media.MediaPlayer.State == Microsoft.Xna.Framework.Media.MediaState.Playing;
+            _resumeOnForeground = MediaPlayer.State == MediaState.Playing;
             if (_resumeOnForeground)
             {
-                Microsoft.Xna.Framework.Media.MediaPlayer.Pause();
+                MediaPlayer.Pause();
             }
         }
 
@@ -102,7 +104,7 @@ namespace Mahjong
         {
             try
             {
-                Microsoft.Xna.Framework.Media.MediaPlayer.Stop();
+                MediaPlayer.Stop();
                 _song?.Dispose();
             }
             catch
@@ -117,7 +119,7 @@ namespace Mahjong
         {
             try
             {
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url)
+                Process.Start(new ProcessStartInfo(url)
                 {
                     UseShellExecute = true
                 });
